@@ -24,6 +24,8 @@ namespace LayerParamPlane
             var strAllParams = new StringBuilder();
             using (Lua lua = new Lua())
             {
+                // Lua strings hold UTF-8, so Chinese names and remarks survive the round trip.
+                lua.State.Encoding = Encoding.UTF8;
                 //类型的定义，数字类型无需额外处理，bool类型需要转成小写，字符串类型都用[[]]包裹
                 lua.DoString("if GP == nil then GP = {} end", "chunk");
                 // GP[0] must exist before CreateEmptyTable runs, because its default root is
@@ -598,7 +600,7 @@ namespace LayerParamPlane
         /// <param name="backupGasIndex"></param>
         public static void SetBinding(this Panel panel, Dictionary<string, LayerParamInfo> layerParams, int backupGasIndex)
         {
-            // A TabItem or GroupBox whose content is not a Grid yields null here and is skipped.
+            // A TabItem or GroupBox whose content is not a Panel yields null here and is skipped.
             if (panel == null)
             {
                 return;
@@ -696,7 +698,7 @@ namespace LayerParamPlane
                     {
                         foreach (TabItem tabItem in tabControl.Items)
                         {
-                            var grid = tabItem.Content as Grid;
+                            var grid = tabItem.Content as Panel;
                             SetBinding(grid, layerParams, backupGasIndex);
                         }
                     }
@@ -705,7 +707,7 @@ namespace LayerParamPlane
                         var group = ui as GroupBox;
                         if (group != null)//groupbox
                         {
-                            var grid = group.Content as Grid;
+                            var grid = group.Content as Panel;
                             SetBinding(grid, layerParams, backupGasIndex);
                         }
                         else

@@ -45,6 +45,7 @@ namespace LayerParamPlane
         private static string ParseAllLayerParams(string inputParams)
         {
             Lua lua = new Lua();
+            lua.State.Encoding = Encoding.UTF8;
 
             // Seven layer names; the three L names are not localized.
             string[] LayerName = { Localizer.LS("LayerName.BigGraphics", "大图形"), Localizer.LS("LayerName.MediumGraphics", "中图形"), Localizer.LS("LayerName.SmallGraphics", "小图形"), "L1", "L2", "L3", Localizer.LS("LayerName.Mark", "打标") };

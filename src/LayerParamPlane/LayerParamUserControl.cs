@@ -10,7 +10,6 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Xml.Serialization;
 using Bravevia.Laser.CommonControlsPlane;
-using Bravevia.Laser.TechnicLibraryManagerPlane;
 using LaserControls;
 using System.Windows.Data;
 
@@ -65,6 +64,7 @@ namespace LayerParamPlane
         private LayerParamUserControl()
         {
             lua = new Lua();
+            lua.State.Encoding = Encoding.UTF8;
             listLayerParamdic = new List<Dictionary<string, LayerParamInfo>>();         
             //各个枚举值分别为：大图形参数，中图形参数，小图形参数，L1参数，L2参数，L3参数，打标参数
             layerNames = new string[] {
@@ -120,10 +120,6 @@ namespace LayerParamPlane
 
         public LayerParamUserControl(string color, string unit, string inputParams) : this()
         {
-            if (!string.IsNullOrWhiteSpace(color))
-            {
-                ConfigParam.Colors = color;
-            }
             if (!string.IsNullOrWhiteSpace(unit))
             {
                 // The unit string holds four indexes joined by '-', in the order velocity,
@@ -157,6 +153,11 @@ namespace LayerParamPlane
             }
             LayerParams = inputParams;
             ParseParams(inputParams);
+            // The colour argument comes after parsing, which resets Colors to the script's value.
+            if (!string.IsNullOrWhiteSpace(color))
+            {
+                ConfigParam.Colors = color;
+            }
             InitializeComponent();
         }
 
@@ -494,6 +495,7 @@ namespace LayerParamPlane
             // The input script is run into the Lua state again before the edited dictionaries are
             // serialized into OutLayerParams. OnOk fires only after OutLayerParams is set.
             lua.DoString(LayerParams, "chunk");
+            GetModifyFlags();
             OutLayerParams = listLayerParamdic.ToLuaTableString();           
             OnOk?.Invoke(sender, e);
         }

@@ -139,4 +139,32 @@ namespace LayerParamPlane.Annotations
         [UsedImplicitly]
         public ImplicitUseTargetFlags TargetFlags { get; private set; }
     }
+
+    /// <summary>
+    /// Indicates that the value of the marked element could never be <c>null</c>.
+    /// </summary>
+    [AttributeUsage(
+      AttributeTargets.Method | AttributeTargets.Parameter | AttributeTargets.Property |
+      AttributeTargets.Delegate | AttributeTargets.Field)]
+    public sealed class NotNullAttribute : Attribute
+    {
+    }
+
+    /// <summary>
+    /// How a symbol marked with UsedImplicitly or MeansImplicitUse is used.
+    /// </summary>
+    [Flags]
+    public enum ImplicitUseKindFlags
+    {
+        Default = 0
+    }
+
+    /// <summary>
+    /// Which parts of a symbol marked with UsedImplicitly or MeansImplicitUse are used.
+    /// </summary>
+    [Flags]
+    public enum ImplicitUseTargetFlags
+    {
+        Default = 0
+    }
 }
