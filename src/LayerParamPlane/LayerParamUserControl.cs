@@ -492,8 +492,9 @@ namespace LayerParamPlane
 
         private void SaveLayerParams(object sender, RoutedEventArgs e)
         {
-            // The input script is run into the Lua state again before the edited dictionaries are
-            // serialized into OutLayerParams. OnOk fires only after OutLayerParams is set.
+            // The input script is run into the Lua state again so GetModifyFlags can compare the
+            // edited dictionaries with it before they are serialized into OutLayerParams. OnOk
+            // fires only after OutLayerParams is set.
             lua.DoString(LayerParams, "chunk");
             GetModifyFlags();
             OutLayerParams = listLayerParamdic.ToLuaTableString();           
