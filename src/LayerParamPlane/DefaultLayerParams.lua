@@ -63,6 +63,11 @@ return {
 		},
 		FPMap = { FP_Str = [[{{0,0},{100,100}}]], SmoothType = 0 },
 		FFMap = { FF_Str = [[{{0,0},{100,100}}]], SmoothType = 0 },
+		Remark = [[]],
+		TechnicRemarks = {
+			Material = [[]], Jet = [[]], JetSize = [[]], LaserPower = [[]],
+			Gas = [[]], MaterialThickness = [[]], CutType = [[]], UserDefine = [[]],
+		},
 	},
 	GlobalParam = {
 		Enabled = true,

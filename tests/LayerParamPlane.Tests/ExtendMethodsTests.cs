@@ -58,6 +58,7 @@ namespace LayerParamPlane.Tests
                     Assert.Equal(i, Convert.ToInt32(layer["Index"]));
                     Assert.Equal(true, layer["IsUsed"]);
                     Assert.NotNull(((LuaTable)layer["Punch"])[4]);
+                    Assert.Equal("", layer["Remark"]);
                 }
                 var global = (LuaTable)layerTable[7];
                 Assert.Equal("全局参数", global["Name"]);
