@@ -160,6 +160,11 @@ namespace LaserControls
             //如果传入的数据，范围不正确，则恢复为原先的值。
             //此EventArg.Row="System.Windows.Controls.DataGridRow"
             //EventArg.Row.DataContext="System.Windows.Point"
+            //按Esc取消编辑时，不写回插值点
+            if (e.EditAction == DataGridEditAction.Cancel)
+            {
+                return;
+            }
             int nValue;
             var row = e.Row.DataContext;
             if (row == null)

@@ -86,9 +86,9 @@ namespace LayerParamPlane
                 {
                     sb.Append(chars[i]);
                 }
-                else if (i <= caret)
+                else if (i < caret)
                 {
-                    // Only characters removed at or before the caret move it. Typing '[' into "ab"
+                    // Only characters removed before the caret move it. Typing '[' into "ab"
                     // with the caret at 3 gives text "ab" and caret 2.
                     removedCount++;
                 }

@@ -112,8 +112,11 @@ namespace LayerParamPlane
                     foreach (var subItem in subTable.Keys)
                     {
                         // Keys are written as quoted strings even when the LuaTable key is
-                        // numeric.
-                        subSb.Append(string.Format("[\"{0}\"]={1},\r\n", subItem, subTable[subItem]));
+                        // numeric. Booleans are written as Lua's true/false and strings
+                        // long-bracketed, as ToLuaString writes them.
+                        object subValue = subTable[subItem];
+                        string subText = subValue is bool ? subValue.ToString().ToLower() : subValue is string ? "[[" + subValue + "]]" : subValue.ToString();
+                        subSb.Append(string.Format("[\"{0}\"]={1},\r\n", subItem, subText));
                     }
                     subSb.Append("}");
                     ValueString = subSb.ToString();
@@ -516,9 +519,11 @@ namespace LayerParamPlane
         {
             bool isFound = false;
             var windows = Application.Current.Windows;
+            // A window opened with ShowDialog keeps that state in Window's private _showingAsDialog field.
+            var showingAsDialog = typeof(Window).GetField("_showingAsDialog", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
             foreach (Window win in windows)
             {
-                window.Dispatcher.Invoke(() => isFound = System.Windows.Interop.ComponentDispatcher.IsThreadModal);
+                window.Dispatcher.Invoke(() => isFound = System.Windows.Interop.ComponentDispatcher.IsThreadModal && (bool)showingAsDialog.GetValue(win));
                 if (isFound)
                 {
                     return win;

@@ -769,6 +769,8 @@ namespace LayerParamPlane
 
         private void UnRegisterEvents(FpMappingDialog fpMappingDialog)
         {
+            fpMappingDialog.fitGridFp.SampleData.RepaintCurveHandler -= FitCurveFpPreview.StrikeRender;
+            fpMappingDialog.fitGridFf.SampleData.RepaintCurveHandler -= FitCurveFfPreview.StrikeRender;
             fpMappingDialog.fitGridFp.RepaintCurveHandler -= FitCurveFpPreview.StrikeRender;
             fpMappingDialog.FpOperator.RepaintCurveHandler -= FitCurveFpPreview.StrikeRender;
             fpMappingDialog.fitGridFf.RepaintCurveHandler -= FitCurveFfPreview.StrikeRender;
@@ -776,6 +778,8 @@ namespace LayerParamPlane
         }
         private void UnRegisterEventsFilm(CutFilmFPMappingPage fpMappingDialog)
         {
+            fpMappingDialog.fitGridFp.SampleData.RepaintCurveHandler -= FitCurveFpPreviewFilm.StrikeRender;
+            fpMappingDialog.fitGridFf.SampleData.RepaintCurveHandler -= FitCurveFfPreviewFilm.StrikeRender;
             fpMappingDialog.fitGridFp.RepaintCurveHandler -= FitCurveFpPreviewFilm.StrikeRender;
             fpMappingDialog.FpOperator.RepaintCurveHandler -= FitCurveFpPreviewFilm.StrikeRender;
             fpMappingDialog.fitGridFf.RepaintCurveHandler -= FitCurveFfPreviewFilm.StrikeRender;
@@ -1271,6 +1275,8 @@ namespace LayerParamPlane
             dicParams.ReplaceValue("IsUsed", "true");
             dicParams.ReplaceValue("Name", Localizer.LS("LayerName.GlobalParams", "全局参数"));
             dicParams.ReplaceValue("Index", "0");
+            dicLayerParams.Dispose();
+            dicGlobalParams.Dispose();
         }
         #endregion
 

@@ -34,7 +34,7 @@ namespace LayerParamPlane
             var temp = File.ReadAllText(filePath, Encoding.Default);
             layerParamDialog.lua.DoString(temp, "chunk");
 
-            LuaTable layerParams = (LuaTable)layerParamDialog.lua.GetTable("LayerParams")[0];
+            LuaTable layerParams = layerParamDialog.lua.GetTable("LayerParams.SingleParams");
             layerParamDialog.dicParams = new Dictionary<string, LayerParamInfo>();
 
             layerParams.ToLayerParam(layerParamDialog.lua, layerParamDialog.dicParams);

@@ -173,7 +173,7 @@ namespace LayerParamPlane
         #region 更新验证码的随机数
         private void TechnicInfoPage_OnLoaded(object sender, RoutedEventArgs e)
         {
-            TechnicInfoPage.RefreshRandomNumber = new Random(10).Next();
+            TechnicInfoPage.RefreshRandomNumber = new Random().Next();
         }
         #endregion
     }

@@ -38,6 +38,7 @@ namespace LayerParamPlane
             var layerParam = layerParamUserControl.lua.GetTable("LayerParams.SingleParams");
             layerParamUserControl.dicParams = new Dictionary<string, LayerParamInfo>();
             ExtendMethods.ToLayerParam(layerParam, layerParamUserControl.lua, layerParamUserControl.dicParams, "");
+            layerParam.Dispose();
             if (!layerParamUserControl.dicParams.ContainsKey("Version"))
                 layerParamUserControl.LoadPressureConverter(layerParamUserControl.dicParams);
 

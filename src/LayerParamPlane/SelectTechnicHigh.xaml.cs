@@ -70,11 +70,12 @@ namespace LayerParamPlane
             {
                 if (layerParamUserControl.ConfigParam.StartAction == 1 || layerParamUserControl.ConfigParam.StartAction == 2)
                 {
-                    LuaTable layer3Params = layerParamUserControl.lua.GetTable("SelectedLayerParams")[7] as LuaTable;
+                    LuaTable layer3Params = layersParams[7] as LuaTable;
                     if (layer3Params != null)
                     {
                         layer3Params["Remark"] = null;
                         layer3Params["TechnicRemarks"] = null;
+                        layer3Params.Dispose();
                     }
                 }
 

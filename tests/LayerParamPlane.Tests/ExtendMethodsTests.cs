@@ -170,6 +170,7 @@ namespace LayerParamPlane.Tests
             };
             using (var lua = NewLua())
             {
+                dict["Sub"] = (LuaTable)lua.DoString("return {On=true, Mode='Fast'}")[0];
                 lua.DoString("t=" + dict.ToUntitledLuaTableString(lua), "chunk");
 
                 Assert.Equal(1.5, lua["t.Speed"]);
@@ -178,6 +179,8 @@ namespace LayerParamPlane.Tests
                 Assert.Equal(300, Convert.ToInt32(lua["t.Axis.MaxSpeed"]));
                 Assert.Equal(1200, Convert.ToInt32(((LuaTable)lua["t.Axis.Limits"])[1L]));
                 Assert.Equal(true, ((LuaTable)lua["t.Flags"])[3L]);
+                Assert.Equal(true, lua["t.Sub.On"]);
+                Assert.Equal("Fast", lua["t.Sub.Mode"]);
             }
         }
     }
