@@ -118,7 +118,7 @@ namespace LayerParamPlane
         /// <summary>
         /// 备用气体的序号
         /// </summary>
-        public int BackupGasInex { get; set; }
+        public int BackupGasIndex { get; set; }
 
         /// <summary>
         /// True when the file runs as Lua and defines SystemParams with a GasParams table.
@@ -159,7 +159,7 @@ namespace LayerParamPlane
                 lua.DoFile(filePath);
                 var systemParams = (LuaTable)lua["SystemParams"];
                 MaxPower = Convert.ToDouble(systemParams["MaxPower"]);
-                BackupGasInex = Convert.ToInt32(systemParams["BackupGasIndex"]);
+                BackupGasIndex = Convert.ToInt32(systemParams["BackupGasIndex"]);
                 GasParams.Clear();
                 // Filled in key order, so the gas combo boxes list the gases by position.
                 foreach (var gas in lua.GetTableDict((LuaTable)systemParams["GasParams"]).OrderBy(t => Convert.ToInt32(t.Key)))

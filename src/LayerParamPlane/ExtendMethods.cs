@@ -38,13 +38,13 @@ namespace LayerParamPlane
 
                     double temp = 0;
                     bool blTemp = false;
-                    string type = string.Empty;
+                    string valueText = string.Empty;
                     // The remark is always wrapped in long brackets, so numeric-looking text such
                     // as "123" stays a Lua string.
                     if (param.Key == "Punch.Remark")
                     {
                         //技术资料单独处理
-                        type = "[[" + param.Value.Value + "]]";
+                        valueText = "[[" + param.Value.Value + "]]";
                     }
                     else
                     {
@@ -52,22 +52,22 @@ namespace LayerParamPlane
                         {
                             // A null value is written as a one-space string rather than nil, so
                             // the key still exists in GP[0].
-                            type = "[[ ]]";
+                            valueText = "[[ ]]";
                         }
                         else if (!double.TryParse(param.Value.Value, out temp) && !bool.TryParse(param.Value.Value, out blTemp))
                         {
                             //若为字符串，添加[[]]
-                            type = "[[" + param.Value.Value + "]]";
+                            valueText = "[[" + param.Value.Value + "]]";
                         }
                         else
                         {
                             // Numbers and booleans are written bare. ToLower turns "True" into
                             // Lua's true, and turns "1E-05" into "1e-05", which is still a valid
                             // Lua number.
-                            type = param.Value.Value.ToLower();
+                            valueText = param.Value.Value.ToLower();
                         }
                     }
-                    strAllParams.Append("GP[0]." + param.Value.Path + "=" + type + "\r\n");
+                    strAllParams.Append("GP[0]." + param.Value.Path + "=" + valueText + "\r\n");
                 }
                 // Runs all assignments in one chunk. A string value that contains "]]" ends the
                 // long bracket early and makes this chunk fail. BanLuaCharacterBehavior strips '['
@@ -99,11 +99,11 @@ namespace LayerParamPlane
                 CreateEmptyTable(lua, item.Key, tableName);
                 double numberValue = 0;
                 bool boolValue = false;
-                string ValueString = string.Empty;
+                string valueString = string.Empty;
                 if (item.Value == null)
                 {
                     // nil in a constructor leaves the key out of the resulting table.
-                    ValueString = "nil,";
+                    valueString = "nil,";
                 }
                 else if (item.Value is LuaTable)
                 {
@@ -119,11 +119,11 @@ namespace LayerParamPlane
                         subSb.Append(string.Format("[\"{0}\"]={1},\r\n", subItem, subText));
                     }
                     subSb.Append("}");
-                    ValueString = subSb.ToString();
+                    valueString = subSb.ToString();
                 }
                 else if (item.Value is Dictionary<string, object>)
                 {
-                    ValueString = ((Dictionary<string, object>)item.Value).ToUntitledLuaTableString(lua, item.Key.ToString(), curTablePath);
+                    valueString = ((Dictionary<string, object>)item.Value).ToUntitledLuaTableString(lua, item.Key.ToString(), curTablePath);
                 }
                 else if (item.Value is Dictionary<string, double>)
                 {
@@ -133,7 +133,7 @@ namespace LayerParamPlane
                         subSb.Append(string.Format("[\"{0}\"]={1},\r\n", subItem.Key, subItem.Value));
                     }
                     subSb.Append("}");
-                    ValueString = subSb.ToString();
+                    valueString = subSb.ToString();
                 }
                 else if (item.Value is Dictionary<string, bool>)
                 {
@@ -143,7 +143,7 @@ namespace LayerParamPlane
                         subSb.Append("[\"" + subItem.Key + "\"]=" + subItem.Value.ToString().ToLower() + ",\r\n");
                     }
                     subSb.Append("}");
-                    ValueString = subSb.ToString();
+                    valueString = subSb.ToString();
                 }
                 else if (item.Value is Dictionary<int, bool>)
                 {
@@ -154,7 +154,7 @@ namespace LayerParamPlane
                         subSb.Append(string.Format("[{0}]={1},\r\n", subItem.Key, subItem.Value.ToString().ToLower()));
                     }
                     subSb.Append("}");
-                    ValueString = subSb.ToString();
+                    valueString = subSb.ToString();
                 }
                 else if (item.Value is Dictionary<int, string>)
                 {
@@ -164,7 +164,7 @@ namespace LayerParamPlane
                         subSb.Append(string.Format("[{0}]=\"{1}\",\r\n", subItem.Key, subItem.Value));
                     }
                     subSb.Append("}");
-                    ValueString = subSb.ToString();
+                    valueString = subSb.ToString();
                 }
                 else if (item.Value is Dictionary<int, double>)
                 {
@@ -174,22 +174,22 @@ namespace LayerParamPlane
                         subSb.Append(string.Format("[{0}]={1},\r\n", subItem.Key, subItem.Value));
                     }
                     subSb.Append("}");
-                    ValueString = subSb.ToString();
+                    valueString = subSb.ToString();
                 }
                 else if (double.TryParse(item.Value.ToString(), out numberValue))
                 {
                     // Re-formats the number, so "1.50" is written as 1.5.
-                    ValueString = numberValue.ToString();
+                    valueString = numberValue.ToString();
                 }
                 else if (bool.TryParse(item.Value.ToString(), out boolValue))
                 {
-                    ValueString = boolValue.ToString().ToLower();
+                    valueString = boolValue.ToString().ToLower();
                 }
                 else
                 {
-                    ValueString = item.Value.ToString();
+                    valueString = item.Value.ToString();
                 }
-                sb.Append("[\"" + item.Key.ToString() + "\"]=" + ValueString + ",\r\n");
+                sb.Append("[\"" + item.Key.ToString() + "\"]=" + valueString + ",\r\n");
             }
 
             // Trailing commas inside a Lua table constructor are valid.
@@ -203,10 +203,10 @@ namespace LayerParamPlane
         /// <returns></returns>
         public static string ToLuaTableString(this List<Dictionary<string, LayerParamInfo>> allLayerParams)
         {
-            var lua = new StringBuilder();
+            var luaText = new StringBuilder();
             for (int i = 0; i < allLayerParams.Count; i++)
             {
-                string singleParm = string.Empty;
+                string singleParam = string.Empty;
                 //遍历到最后一个加载模板
                 if (i == allLayerParams.Count - 1)
                 {
@@ -226,20 +226,20 @@ namespace LayerParamPlane
                         // Reverts the placeholder that SetBinding writes into an empty remark.
                         globalParam["Remark"].Value = string.Empty;
                     }
-                    singleParm = globalParam.ToLuaTableString();
+                    singleParam = globalParam.ToLuaTableString();
                 }
                 else
                 {
-                    singleParm = allLayerParams[i].ToLuaTableString();
+                    singleParam = allLayerParams[i].ToLuaTableString();
                 }
                 // For i = 2 this produces "[2]=" followed by the indented table text ending in
                 // "},". The "--" starts a Lua comment that runs to the end of the line.
-                lua.Append($"\r\n\t[{i}]={singleParm}");
-                lua.Append("--");
-                lua.Append("\r\n");
+                luaText.Append($"\r\n\t[{i}]={singleParam}");
+                luaText.Append("--");
+                luaText.Append("\r\n");
             }
 
-            return lua.ToString();
+            return luaText.ToString();
         }
 
         /// <summary>
@@ -248,13 +248,13 @@ namespace LayerParamPlane
         /// <param name="luaTable"></param>
         public static void ToLuaString(this LuaTable luaTable, Lua lua, StringBuilder luaString, int deep = 1)
         {
-            StringBuilder tableFlag = new StringBuilder();
+            StringBuilder indent = new StringBuilder();
             // deep = 1 gives one tab of indentation; each child table is indented one more.
             for (int i = 0; i < deep; i++)
             {
-                tableFlag.Append("\t");
+                indent.Append("\t");
             }
-            luaString.AppendFormat("\r\n{0}{1}", tableFlag, "{");
+            luaString.AppendFormat("\r\n{0}{1}", indent, "{");
             var dic = lua.GetTableDict(luaTable);
             foreach (var item in dic)
             {
@@ -264,11 +264,11 @@ namespace LayerParamPlane
                     // An integer key needs [n]= because a bare numeral is not a valid field name.
                     if (int.TryParse(item.Key.ToString(), out number))
                     {
-                        luaString.Append($"\r\n\t{tableFlag}[{item.Key.ToString()}]=");
+                        luaString.Append($"\r\n\t{indent}[{item.Key.ToString()}]=");
                     }
                     else
                     {
-                        luaString.Append($"\r\n\t{tableFlag}{item.Key.ToString()}=");
+                        luaString.Append($"\r\n\t{indent}{item.Key.ToString()}=");
                     }
                     ((LuaTable)item.Value).ToLuaString(lua, luaString, deep + 1);
                 }
@@ -276,7 +276,7 @@ namespace LayerParamPlane
                 {
                     // Remark is always long-bracketed, matching ToLuaTableString's handling of
                     // "Punch.Remark".
-                    luaString.Append($"\r\n\t{tableFlag}{item.Key.ToString()}=[[{item.Value.ToString()}]],");
+                    luaString.Append($"\r\n\t{indent}{item.Key.ToString()}=[[{item.Value.ToString()}]],");
                 }
                 else
                 {
@@ -284,18 +284,18 @@ namespace LayerParamPlane
                     bool blTemp;
                     if (double.TryParse(item.Value.ToString(), out temp) || bool.TryParse(item.Value.ToString(), out blTemp))
                     {
-                        luaString.Append($"\r\n\t{tableFlag}{item.Key.ToString()}={item.Value.ToString().ToLower()},");
+                        luaString.Append($"\r\n\t{indent}{item.Key.ToString()}={item.Value.ToString().ToLower()},");
                     }
                     else
                     {
-                        luaString.Append($"\r\n\t{tableFlag}{item.Key.ToString()}=[[{item.Value.ToString()}]],");
+                        luaString.Append($"\r\n\t{indent}{item.Key.ToString()}=[[{item.Value.ToString()}]],");
                     }
                 }
             }
 
             // The closing brace carries a comma so a nested table can sit as a field of its
             // parent.
-            luaString.AppendFormat("\r\n{0}{1},", tableFlag, "}");
+            luaString.AppendFormat("\r\n{0}{1},", indent, "}");
         }
 
         /// <summary>
@@ -538,14 +538,14 @@ namespace LayerParamPlane
         /// </summary>
         /// <param name="lua"></param>
         /// <param name="listLayerParamdic"></param>
-        /// <param name="LayerParamIniFilePath"></param>
+        /// <param name="layerParamIniFilePath"></param>
         /// <param name="layerNames"></param>
         /// <param name="layerCount"></param>
-        public static void CreateNewDefaultLayerParamTable(Lua lua, List<Dictionary<string, LayerParamInfo>> listLayerParamdic, string LayerParamIniFilePath, string[] layerNames, int layerCount)
+        public static void CreateNewDefaultLayerParamTable(Lua lua, List<Dictionary<string, LayerParamInfo>> listLayerParamdic, string layerParamIniFilePath, string[] layerNames, int layerCount)
         {
             Dictionary<string, LayerParamInfo> dicParams = new Dictionary<string, LayerParamInfo>();
 
-            if (!File.Exists(LayerParamIniFilePath))
+            if (!File.Exists(layerParamIniFilePath))
             {
                 throw new FileNotFoundException("LayerParamIniFilePath does not exists.");
             }
@@ -553,7 +553,7 @@ namespace LayerParamPlane
             // A backslash starts an escape in a double-quoted Lua string, so "C:\data\p.lua" is
             // passed as "C:/data/p.lua". The file must return a table with OneLayerParam and
             // GlobalParam.
-            var strChunk = "ret=dofile(\"" + LayerParamIniFilePath.Replace('\\', '/') + "\")";
+            var strChunk = "ret=dofile(\"" + layerParamIniFilePath.Replace('\\', '/') + "\")";
             lua.DoString(strChunk, "chunk");
             LuaTable elementTable = lua.GetTable("ret.OneLayerParam");
             LuaTable globalTable = lua.GetTable("ret.GlobalParam");
@@ -618,11 +618,11 @@ namespace LayerParamPlane
                 {
                     // The first matching control type wins, because each branch ends with
                     // continue.
-                    MultiUnitTextBox mutiUnitTxt = ui as MultiUnitTextBox;
-                    if (mutiUnitTxt != null)
+                    MultiUnitTextBox multiUnitTxt = ui as MultiUnitTextBox;
+                    if (multiUnitTxt != null)
                     {
-                        var bind = new Binding("Value") { Source = layerParams[mutiUnitTxt.Uid], Mode = BindingMode.TwoWay };
-                        mutiUnitTxt.SetBinding(MultiUnitTextBox.SourceProperty, bind);
+                        var bind = new Binding("Value") { Source = layerParams[multiUnitTxt.Uid], Mode = BindingMode.TwoWay };
+                        multiUnitTxt.SetBinding(MultiUnitTextBox.SourceProperty, bind);
                         continue;
                     }
                     LaserUnitTextBox laserUnitTxt = ui as LaserUnitTextBox;
@@ -733,11 +733,11 @@ namespace LayerParamPlane
         /// </summary>
         /// <param name="gasIndex"></param>
         /// <returns></returns>
-        private static bool IsUseBackupGas(int gasIndex, Dictionary<int, GasParam> gasParamHs)
+        private static bool IsUseBackupGas(int gasIndex, Dictionary<int, GasParam> gasParams)
         {
             // True when no entry matches, including when the dictionary is empty.
             bool isUseBackup = true;
-            foreach (var item in gasParamHs.Values)
+            foreach (var item in gasParams.Values)
             {
                 if (gasIndex == item.GasIndex)
                 {

@@ -48,7 +48,7 @@ namespace LayerParamPlane
             lua.State.Encoding = Encoding.UTF8;
 
             // Seven layer names; the three L names are not localized.
-            string[] LayerName = { Localizer.LS("LayerName.BigGraphics", "大图形"), Localizer.LS("LayerName.MediumGraphics", "中图形"), Localizer.LS("LayerName.SmallGraphics", "小图形"), "L1", "L2", "L3", Localizer.LS("LayerName.Mark", "打标") };
+            string[] layerNames = { Localizer.LS("LayerName.BigGraphics", "大图形"), Localizer.LS("LayerName.MediumGraphics", "中图形"), Localizer.LS("LayerName.SmallGraphics", "小图形"), "L1", "L2", "L3", Localizer.LS("LayerName.Mark", "打标") };
 
             var regionParams = new List<Dictionary<string, LayerParamInfo>>();  //多区域内图层参数
             string outputParamString = string.Empty;
@@ -59,7 +59,7 @@ namespace LayerParamPlane
             LuaTable layerTable = lua.GetTable("Params.LayerParams");
             if (layerTable == null || layerTable.Keys.Count == 0)
             {
-                ExtendMethods.CreateNewDefaultLayerParamTable(lua, regionParams, ConfigParam.LayerParamIniFilePath, LayerName, 8);
+                ExtendMethods.CreateNewDefaultLayerParamTable(lua, regionParams, ConfigParam.LayerParamIniFilePath, layerNames, 8);
                 outputParamString = ExtendMethods.ToLuaTableString(regionParams);
             }
            

@@ -439,10 +439,10 @@ namespace LayerParamPlane
 
         private void CopyToLowerLever(object sender, RoutedEventArgs e)
         {
-            var rbPunchNumber = sender as Button;
-            if (rbPunchNumber != null && rbPunchNumber.Tag != null)
+            var copyButton = sender as Button;
+            if (copyButton != null && copyButton.Tag != null)
             {
-                int.TryParse(rbPunchNumber.Tag.ToString(), out int curIndex);
+                int.TryParse(copyButton.Tag.ToString(), out int curIndex);
                 // Tags 1 to 4 belong to the button pairs between punch levels, so the pair with
                 // Tag k sits between Punch[k-1] and Punch[k]. "<" copies Punch[k] into Punch[k-1];
                 // with Tag 2 that is level 3 into level 2.
@@ -455,10 +455,10 @@ namespace LayerParamPlane
 
         private void CopyToUpperLever(object sender, RoutedEventArgs e)
         {
-            var rbPunchNumber = sender as Button;
-            if (rbPunchNumber != null && rbPunchNumber.Tag != null)
+            var copyButton = sender as Button;
+            if (copyButton != null && copyButton.Tag != null)
             {
-                int.TryParse(rbPunchNumber.Tag.ToString(), out int curIndex);
+                int.TryParse(copyButton.Tag.ToString(), out int curIndex);
                 // ">" copies Punch[k-1] into Punch[k]; with Tag 2 that is level 2 into level 3.
                 if (curIndex < 5 && curIndex > 0)
                 {
@@ -840,9 +840,9 @@ namespace LayerParamPlane
         #region 导入系统参数
         private void ImportSystemParam(object sender, RoutedEventArgs e)
         {
-            string initFloder = Environment.GetFolderPath(Environment.SpecialFolder.DesktopDirectory);
+            string initFolder = Environment.GetFolderPath(Environment.SpecialFolder.DesktopDirectory);
             string dlgTitle = Localizer.LS("UI.ImportSystemParam", "导入系统参数");
-            var filePath = ChooseFilePath(dlgTitle, initFloder);
+            var filePath = ChooseFilePath(dlgTitle, initFolder);
             if (filePath == null)
             {
                 return;
@@ -902,7 +902,7 @@ namespace LayerParamPlane
         #endregion
 
         #region 界面状态初始化
-        private void UpdataControlState(Dictionary<string, LayerParamInfo> layerParams)
+        private void UpdateControlState(Dictionary<string, LayerParamInfo> layerParams)
         {
             if (layerParams == null || !layerParams.Any())
             {
@@ -1007,7 +1007,7 @@ namespace LayerParamPlane
             {
                 return;
             }
-            UpdataControlState(layerParams);
+            UpdateControlState(layerParams);
             // The punch remark box binds two-way with PropertyChanged, so each keystroke reaches
             // the dictionary.
             if (layerParams.ContainsKey(Per_ReMark.Uid))
@@ -1020,7 +1020,7 @@ namespace LayerParamPlane
                 };
                 Per_ReMark.SetBinding(TextBox.TextProperty, bindingPreRemark);
             }
-            mainLayerGrid.SetBinding(layerParams, ConfigParam.BackupGasInex);
+            mainLayerGrid.SetBinding(layerParams, ConfigParam.BackupGasIndex);
             // Only the global set has GlobalParam.CutFilmType, so its presence decides whether the
             // layer curves or the cut-film curves are bound.
             if (!layerParams.ContainsKey("GlobalParam.CutFilmType"))
@@ -1495,9 +1495,9 @@ namespace LayerParamPlane
                     // punch gas.
                     if (layerParams.ContainsKey(strLaserOffGasOnType) && layerParams.ContainsKey(strLaserOffGasOnPressure))
                     {
-                        int n_strLaserOffGasOnType = Convert.ToInt32(layerParams[strLaserOffGasOnType].Value);
+                        int laserOffGasOnType = Convert.ToInt32(layerParams[strLaserOffGasOnType].Value);
                         pressurevalue = layerParams[strLaserOffGasOnPressure].Value;
-                        layerParams[strLaserOffGasOnPressure].Value = Convert.ToString(GasPressurePercent2RealValue(n_strLaserOffGasOnType, Convert.ToDouble(pressurevalue)));
+                        layerParams[strLaserOffGasOnPressure].Value = Convert.ToString(GasPressurePercent2RealValue(laserOffGasOnType, Convert.ToDouble(pressurevalue)));
                     }
                 }
             }

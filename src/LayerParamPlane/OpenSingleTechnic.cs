@@ -15,7 +15,7 @@ namespace LayerParamPlane
     {
         #region 构造函数
 
-        private readonly LayerParamUserControl layerParamDialog;
+        private readonly LayerParamUserControl layerParamUserControl;
         private readonly Dictionary<string, LayerParamInfo> curLayerParams;
 
         public string TechnicRemarks { get; set; } = string.Empty;
@@ -23,7 +23,7 @@ namespace LayerParamPlane
         public OpenSingleTechnic(Dictionary<string, LayerParamInfo> curLayerParams, LayerParamUserControl layerParamUserControl)
         {
             this.curLayerParams = curLayerParams;
-            layerParamDialog = layerParamUserControl;
+            this.layerParamUserControl = layerParamUserControl;
         }
         #endregion
 
@@ -31,22 +31,22 @@ namespace LayerParamPlane
 
         private void ImportLayerParams(string filePath)
         {
-            var temp = File.ReadAllText(filePath, Encoding.Default);
-            layerParamDialog.lua.DoString(temp, "chunk");
+            var script = File.ReadAllText(filePath, Encoding.Default);
+            layerParamUserControl.lua.DoString(script, "chunk");
 
-            LuaTable layerParams = layerParamDialog.lua.GetTable("LayerParams.SingleParams");
-            layerParamDialog.dicParams = new Dictionary<string, LayerParamInfo>();
+            LuaTable layerParams = layerParamUserControl.lua.GetTable("LayerParams.SingleParams");
+            layerParamUserControl.dicParams = new Dictionary<string, LayerParamInfo>();
 
-            layerParams.ToLayerParam(layerParamDialog.lua, layerParamDialog.dicParams);
+            layerParams.ToLayerParam(layerParamUserControl.lua, layerParamUserControl.dicParams);
 
             //如果没有找到Version则从ConfigParam中读取全局参数类型
-            if (!layerParamDialog.dicParams.ContainsKey("Version"))
+            if (!layerParamUserControl.dicParams.ContainsKey("Version"))
             {
-                layerParamDialog.LoadPressureConverter(layerParamDialog.dicParams);
+                layerParamUserControl.LoadPressureConverter(layerParamUserControl.dicParams);
             }
 
-            layerParamDialog.listLayerParamdic[layerParamDialog.CurLayerIndex] = layerParamDialog.dicParams.CopyToTemplate(layerParamDialog.normalLayerTemplate);
-            layerParamDialog.UpdateDataBinding(layerParamDialog.listLayerParamdic[layerParamDialog.CurLayerIndex]);
+            layerParamUserControl.listLayerParamdic[layerParamUserControl.CurLayerIndex] = layerParamUserControl.dicParams.CopyToTemplate(layerParamUserControl.normalLayerTemplate);
+            layerParamUserControl.UpdateDataBinding(layerParamUserControl.listLayerParamdic[layerParamUserControl.CurLayerIndex]);
 
             layerParams?.Dispose();
         }

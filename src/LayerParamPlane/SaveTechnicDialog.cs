@@ -49,12 +49,12 @@ namespace LayerParamPlane
                 // touched. "Remark" must be a key, and TechnicRemarks must split on ':' into at
                 // least as many parts as remarkFields has entries, since part k goes to field k.
                 curLayerParams["Remark"].Value = saveTechnic.Remark;
-                string[] remarkFileds = saveTechnic.TechnicRemarks.Split(':');
+                string[] remarkValues = saveTechnic.TechnicRemarks.Split(':');
                 for (int k = 0; k < layerParamUserControl.remarkFields.Length; k++)
                 {
                     if (curLayerParams.ContainsKey(layerParamUserControl.remarkFields[k]))
                     {
-                        curLayerParams[layerParamUserControl.remarkFields[k]].Value = remarkFileds[k];
+                        curLayerParams[layerParamUserControl.remarkFields[k]].Value = remarkValues[k];
                     }
                 }
                 return;

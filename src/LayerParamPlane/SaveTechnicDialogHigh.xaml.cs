@@ -92,14 +92,14 @@ namespace LayerParamPlane
             TechnicInfoPage technicInfoPage = (TechnicInfoPage)sender;
 
 
-            string remarkFormTechnicInfo = technicInfoPage.LaserPower + "-" + technicInfoPage.Material + "-" + technicInfoPage.MaterialThickness + "-" + technicInfoPage.ProcessType + "-" +
+            string remarkFromTechnicInfo = technicInfoPage.LaserPower + "-" + technicInfoPage.Material + "-" + technicInfoPage.MaterialThickness + "-" + technicInfoPage.ProcessType + "-" +
                 technicInfoPage.CutGas + "-" + technicInfoPage.JetType + "-" + technicInfoPage.JetDiameter;
-            remarkFormTechnicInfo = string.IsNullOrEmpty(technicInfoPage.Remark) ? remarkFormTechnicInfo : remarkFormTechnicInfo + "-" + technicInfoPage.Remark;
+            remarkFromTechnicInfo = string.IsNullOrEmpty(technicInfoPage.Remark) ? remarkFromTechnicInfo : remarkFromTechnicInfo + "-" + technicInfoPage.Remark;
 
             //如果是修改参数并且保存到工艺库中
             if (IsModifiedRemark)
             {
-                RelatedLayerParams["GlobalParam.Remark"].Value = remarkFormTechnicInfo;
+                RelatedLayerParams["GlobalParam.Remark"].Value = remarkFromTechnicInfo;
 
                 RelatedLayerParams.ReplaceValue("GlobalParam.TechnicRemarks.Jet", technicInfoPage.JetType);
 
@@ -113,7 +113,7 @@ namespace LayerParamPlane
             }
             else
             {
-                AllLayerParams[AllLayerParams.Count - 1]["GlobalParam.Remark"].Value = remarkFormTechnicInfo;
+                AllLayerParams[AllLayerParams.Count - 1]["GlobalParam.Remark"].Value = remarkFromTechnicInfo;
                 AllLayerParams[AllLayerParams.Count - 1]["GlobalParam.TechnicRemarks.LaserPower"].Value = technicInfoPage.LaserPower;
                 AllLayerParams[AllLayerParams.Count - 1]["GlobalParam.TechnicRemarks.Material"].Value = technicInfoPage.Material;
                 AllLayerParams[AllLayerParams.Count - 1]["GlobalParam.TechnicRemarks.MaterialThickness"].Value = technicInfoPage.MaterialThickness;
@@ -125,15 +125,15 @@ namespace LayerParamPlane
                 List<Dictionary<string, LayerParamInfo>> dics = new List<Dictionary<string, LayerParamInfo>>();
                 for (int i = 0; i < AllLayerParams.Count; i++)
                 {
-                    Dictionary<string, LayerParamInfo> curDicParamList = AllLayerParams[i].DeepCopy();
+                    Dictionary<string, LayerParamInfo> layerParamsCopy = AllLayerParams[i].DeepCopy();
                     if (i != AllLayerParams.Count - 1)
                     {
-                        curDicParamList["IsUsed"].Value = "true";
+                        layerParamsCopy["IsUsed"].Value = "true";
                     }
-                    dics.Add(curDicParamList);
+                    dics.Add(layerParamsCopy);
                 }
 
-                string powerTable = dics.ToLuaTableString();
+                string layerParamsTable = dics.ToLuaTableString();
 
                 StringBuilder luaTable = new StringBuilder("TechnicLibrary_LayerParams={");
 
@@ -152,7 +152,7 @@ namespace LayerParamPlane
                                       technicInfoPage.LaserPower,
                          technicInfoPage.MaterialThickness, "{", "}");
 
-                luaTable.AppendFormat("{0}{1}", powerTable, "}");
+                luaTable.AppendFormat("{0}{1}", layerParamsTable, "}");
 
                 result = TechnicLibraryManager.InsertTechnic(luaTable.ToString(), null);
             }

@@ -48,8 +48,8 @@ namespace LayerParamPlane
                 return;
             }
 
-            TechnicLibraryManagerPlane.TechnicLibraryPage parament = (TechnicLibraryManagerPlane.TechnicLibraryPage)sender;
-            string selectedLayerParam = parament.SelectedLayerParams;
+            TechnicLibraryManagerPlane.TechnicLibraryPage technicLibraryPage = (TechnicLibraryManagerPlane.TechnicLibraryPage)sender;
+            string selectedLayerParam = technicLibraryPage.SelectedLayerParams;
 
             if (string.IsNullOrWhiteSpace(selectedLayerParam) || selectedLayerParam == "")
             {
@@ -104,16 +104,16 @@ namespace LayerParamPlane
 
             //提取全局参数设置
             layerParamUserControl.dicParams = new Dictionary<string, LayerParamInfo>();
-            LuaTable listTable = (LuaTable)layersParams[layersParams.Keys.Count - 1];
+            LuaTable globalTable = (LuaTable)layersParams[layersParams.Keys.Count - 1];
 
-            listTable.ToLayerParam(layerParamUserControl.lua, layerParamUserControl.dicParams);
-            Dictionary<string, LayerParamInfo> dictTemp = new Dictionary<string, LayerParamInfo>();
-            foreach (var key in layerParamUserControl.dicParams)
+            globalTable.ToLayerParam(layerParamUserControl.lua, layerParamUserControl.dicParams);
+            Dictionary<string, LayerParamInfo> globalParams = new Dictionary<string, LayerParamInfo>();
+            foreach (var item in layerParamUserControl.dicParams)
             {
-                string keyTemp = "GlobalParam." + key.Key;
-                dictTemp.Add(keyTemp, key.Value);
+                string globalKey = "GlobalParam." + item.Key;
+                globalParams.Add(globalKey, item.Value);
             }
-            var targetDict = dictTemp.CopyToTemplate(layerParamUserControl.listLayerParamdic[layerParamUserControl.listLayerParamdic.Count - 1]);
+            var targetDict = globalParams.CopyToTemplate(layerParamUserControl.listLayerParamdic[layerParamUserControl.listLayerParamdic.Count - 1]);
             layerParamUserControl.listLayerParamdic[layerParamUserControl.listLayerParamdic.Count - 1] = targetDict;
 
             //更新界面
@@ -121,9 +121,9 @@ namespace LayerParamPlane
             layerParamUserControl.UpdateDataBinding(layerParamUserControl.listLayerParamdic[layerParamUserControl.listLayerParamdic.Count - 1]);
 
             layersParams?.Dispose();
-            listTable?.Dispose();
+            globalTable?.Dispose();
 
-            Window win = Window.GetWindow(parament);
+            Window win = Window.GetWindow(technicLibraryPage);
             win?.Close();
         }
         #endregion

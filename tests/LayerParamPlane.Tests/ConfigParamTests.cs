@@ -78,7 +78,7 @@ namespace LayerParamPlane.Tests
 
             Assert.Equal(File.ReadAllText(source), File.ReadAllText(ConfigParam.Ch0_PEPmtzFilePath));
             Assert.Equal(6000, config.MaxPower);
-            Assert.Equal(1, config.BackupGasInex);
+            Assert.Equal(1, config.BackupGasIndex);
             Assert.Equal(new[] { 0, 1 }, ConfigParam.GasParams.Keys);
             Assert.Equal(5, ConfigParam.GasParams[0].GasIndex);
             Assert.Equal(12.5, ConfigParam.GasParams[0].MaxValue);
