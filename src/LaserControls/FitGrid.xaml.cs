@@ -104,7 +104,7 @@ namespace LaserControls
             }
             else if (selectedIndex == 0 || selectedIndex == (SampleData.PointList.Count - 1))
             {
-                CustomMessageBox.ShowOK(string.Format(Localizer.LS("UI.NotAllowDeletePoint", "不允许删除端点！")), ExtendMethods.GetAppName(),
+                CustomMessageBox.ShowOK(Localizer.LS("UI.NotAllowDeletePoint", "不允许删除端点！"), ExtendMethods.GetAppName(),
                     Localizer.LS("UI.Controls.OK", "确定"), "Error");
                 return;
             }
@@ -146,8 +146,7 @@ namespace LaserControls
         private void ShowCheckMsgBox()
         {
             CustomMessageBox.ShowOK(
-                           string.Format(
-                               Localizer.LS("UI.CheckData", "数据非单调递增，请检查数据的合法性！")),
+                           Localizer.LS("UI.CheckData", "数据非单调递增，请检查数据的合法性！"),
                            ExtendMethods.GetAppName(),
                            Localizer.LS("UI.Controls.OK", "确定"), "Error");
         }
@@ -189,8 +188,7 @@ namespace LaserControls
                 // Display index 0 is the X column; any other column is treated as Y.
                 textbox.Text = iDispIndex != 0 ? dataItem.Y.ToString("F0") : dataItem.X.ToString("F0");
                 CustomMessageBox.ShowOK(
-                            string.Format(
-                                Localizer.LS("UI.InvalidData", "无效数据，请检查数据的合法性！")),
+                            Localizer.LS("UI.InvalidData", "无效数据，请检查数据的合法性！"),
                             ExtendMethods.GetAppName(),
                             Localizer.LS("UI.Controls.OK", "确定"), "Error");
                 return;
@@ -203,8 +201,7 @@ namespace LaserControls
                 {
                     textbox.Text = dataItem.X.ToString("F0");
                     CustomMessageBox.ShowOK(
-                           string.Format(
-                               Localizer.LS("UI.DefaultData", "默认值不允许修改！")),
+                           Localizer.LS("UI.DefaultData", "默认值不允许修改！"),
                            ExtendMethods.GetAppName(),
                            Localizer.LS("UI.Controls.OK", "确定"), "Error");
                     return;
@@ -219,8 +216,7 @@ namespace LaserControls
             if (iDispIndex == 0 && SampleData.PointList.Any(t => Math.Abs(t.X - nValue) < 1.0E-6))
             {
                 CustomMessageBox.ShowOK(
-                        string.Format(
-                            Localizer.LS("UI.InvalidData", "无效数据，请检查数据的合法性！")),
+                        Localizer.LS("UI.InvalidData", "无效数据，请检查数据的合法性！"),
                         ExtendMethods.GetAppName(),
                         Localizer.LS("UI.Controls.OK", "确定"), "Error");
                 textbox.Text = dataItem.X.ToString("F0");

@@ -123,7 +123,7 @@ namespace LayerParamPlane
                 }
                 else if (item.Value is Dictionary<string, object>)
                 {
-                    valueString = ((Dictionary<string, object>)item.Value).ToUntitledLuaTableString(lua, item.Key.ToString(), curTablePath);
+                    valueString = ((Dictionary<string, object>)item.Value).ToUntitledLuaTableString(lua, item.Key, curTablePath);
                 }
                 else if (item.Value is Dictionary<string, double>)
                 {
@@ -189,7 +189,7 @@ namespace LayerParamPlane
                 {
                     valueString = item.Value.ToString();
                 }
-                sb.Append("[\"" + item.Key.ToString() + "\"]=" + valueString + ",\r\n");
+                sb.Append("[\"" + item.Key + "\"]=" + valueString + ",\r\n");
             }
 
             // Trailing commas inside a Lua table constructor are valid.
@@ -377,7 +377,7 @@ namespace LayerParamPlane
                 // everything it holds is serializable.
                 binaryformatter.Serialize(memorystream, source);
                 memorystream.Seek(0, SeekOrigin.Begin);
-                target = (binaryformatter.Deserialize(memorystream) as Dictionary<string, LayerParamInfo>);
+                target = binaryformatter.Deserialize(memorystream) as Dictionary<string, LayerParamInfo>;
                 memorystream.Close();
             }
             return target;

@@ -469,8 +469,8 @@ namespace LayerParamPlane
 
         /// <summary>
         /// Copies the punchParams fields from Punch[curIndex] into Punch[targetIndex] of the
-        /// current layer; both local names refer to the same dictionary. Keys missing at the source
-        /// are skipped, but each written key must exist at the target.
+        /// current layer. Keys missing at the source are skipped, but each written key must exist
+        /// at the target.
         /// </summary>
         private void CopyPunchParam(int curIndex, int targetIndex)
         {
@@ -478,13 +478,12 @@ namespace LayerParamPlane
             string msg = string.Format(Localizer.LS("UI.CopyPunchParam", "确认将{0}级穿孔参数复制到{1}级穿孔？"), curIndex + 1, targetIndex + 1);
             if (CustomMessageBox.ShowYesNo(msg, ExtendMethods.GetAppName(), Localizer.LS("Prog.Yes", "是"), Localizer.LS("Prog.No", "否"), "Question") == MessageBoxResult.Yes)
             {
-                var targetPunch = listLayerParamdic[CurLayerIndex];
-                var curPunch = listLayerParamdic[CurLayerIndex];
+                var layerParams = listLayerParamdic[CurLayerIndex];
                 foreach (var item in punchParams)
                 {
-                    if (targetPunch.ContainsKey(string.Format("Punch[{0}].{1}", curIndex, item)) && targetPunch[string.Format("Punch[{0}].{1}", curIndex, item)] != null)
+                    if (layerParams.ContainsKey(string.Format("Punch[{0}].{1}", curIndex, item)) && layerParams[string.Format("Punch[{0}].{1}", curIndex, item)] != null)
                     {
-                        curPunch[string.Format("Punch[{0}].{1}", targetIndex, item)].Value = targetPunch[string.Format("Punch[{0}].{1}", curIndex, item)].Value;
+                        layerParams[string.Format("Punch[{0}].{1}", targetIndex, item)].Value = layerParams[string.Format("Punch[{0}].{1}", curIndex, item)].Value;
                     }
                 }
             }
@@ -1408,8 +1407,7 @@ namespace LayerParamPlane
                 }
 
             }
-            string retsult = sb.ToString();
-            return retsult.Replace("--", "");
+            return sb.ToString().Replace("--", "");
         }
         /// <summary>
         /// 加载默认的文件

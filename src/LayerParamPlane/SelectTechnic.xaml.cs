@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Text;
 using System.Windows;
-using ExtendMethods = LayerParamPlane.ExtendMethods;
 
 namespace LayerParamPlane
 {

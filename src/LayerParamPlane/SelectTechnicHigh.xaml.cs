@@ -51,9 +51,9 @@ namespace LayerParamPlane
             TechnicLibraryManagerPlane.TechnicLibraryPage technicLibraryPage = (TechnicLibraryManagerPlane.TechnicLibraryPage)sender;
             string selectedLayerParam = technicLibraryPage.SelectedLayerParams;
 
-            if (string.IsNullOrWhiteSpace(selectedLayerParam) || selectedLayerParam == "")
+            if (string.IsNullOrWhiteSpace(selectedLayerParam))
             {
-                CustomMessageBox.ShowOK(string.Format(Localizer.LS("LayerParam.EmptyTechnicFile", "工艺文件为空，请检查。")), ExtendMethods.GetAppName(), Localizer.LS("UI.Controls.OK", "确定"), "Error");
+                CustomMessageBox.ShowOK(Localizer.LS("LayerParam.EmptyTechnicFile", "工艺文件为空，请检查。"), ExtendMethods.GetAppName(), Localizer.LS("UI.Controls.OK", "确定"), "Error");
                 return;
             }
 
@@ -113,8 +113,7 @@ namespace LayerParamPlane
                 string globalKey = "GlobalParam." + item.Key;
                 globalParams.Add(globalKey, item.Value);
             }
-            var targetDict = globalParams.CopyToTemplate(layerParamUserControl.listLayerParamdic[layerParamUserControl.listLayerParamdic.Count - 1]);
-            layerParamUserControl.listLayerParamdic[layerParamUserControl.listLayerParamdic.Count - 1] = targetDict;
+            layerParamUserControl.listLayerParamdic[layerParamUserControl.listLayerParamdic.Count - 1] = globalParams.CopyToTemplate(layerParamUserControl.listLayerParamdic[layerParamUserControl.listLayerParamdic.Count - 1]);
 
             //更新界面
             layerParamUserControl.UpdateDataBinding(layerParamUserControl.listLayerParamdic[layerParamUserControl.CurLayerIndex]);
