@@ -26,7 +26,7 @@ namespace LayerParamPlane
                 {
                     continue;
                 }
-                index = System.Convert.ToInt32(keyValuePair.Key);
+                index = keyValuePair.Key;
                 break;
             }
             return index;

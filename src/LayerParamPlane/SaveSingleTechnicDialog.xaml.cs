@@ -49,10 +49,10 @@ namespace LayerParamPlane
             TbLaserPower.Text = remarks[3] == "" ? "500" : remarks[3];
 
             //材质厚度--remark[5]
-            TbMaterialThick.Text = (UnitService.MetricToSLU(Convert.ToDouble(remarks[5] == "" ? "10.000" : remarks[5]), "mm")).ToString();
+            TbMaterialThick.Text = UnitService.MetricToSLU(Convert.ToDouble(remarks[5] == "" ? "10.000" : remarks[5]), "mm").ToString();
 
             //喷嘴直径--remark[2]
-            Radius.Text = (UnitService.MetricToSLU(Convert.ToDouble(remarks[2] == "" ? "1" : remarks[2]), "mm")).ToString();
+            Radius.Text = UnitService.MetricToSLU(Convert.ToDouble(remarks[2] == "" ? "1" : remarks[2]), "mm").ToString();
             //加工材料
             TbMaterial.Text = remarks[0];
             TbMaterial.SelectionStart = TbMaterial.Text.Length;
